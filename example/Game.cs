@@ -1,5 +1,5 @@
-// The host's part, as the engine's player would do it: the build list with the three scenes built in code
-// from the project's scripts, then one typed command a line fed to the frames, with a status line after each.
+// The host's part: the build list with the scenes built in code from the scripts, then one typed command a
+// line fed to the frames, with a status line after each.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -82,12 +82,13 @@ public static class Game
         Make("Model", e);
         var hips = Make("mixamorig:Hips", e);
         var bone = Ball(hips, .3f);
-        bone.enabled = false;
+        var spine = Ball(Make("mixamorig:Spine", hips), .2f);
+        (bone.enabled, spine.enabled) = (false, false);
         var body = hips.AddComponent<Rigidbody>();
         (body.isKinematic, body.mass) = (true, 20f);
         var pick = hips.AddComponent<PickupObject>();
-        (pick.VFX, pick.cols) = (vfx, new[] { bone });
-        (boi.rbs, boi.cols, boi.hips) = (new[] { body }, new[] { bone }, hips.transform);
+        (pick.VFX, pick.cols) = (vfx, new[] { bone, spine });
+        (boi.rbs, boi.cols, boi.hips) = (new[] { body }, pick.cols, hips.transform);
         boi.snapkill = Make("Kill front", e, 0f, -1f, 1.2f).transform;
         boi.snapkill.localRotation = Quaternion.Euler(0f, 180f, 0f);
         boi.snapkill2 = Make("Kill back", e, 0f, -1f, -1.2f).transform;
@@ -98,6 +99,7 @@ public static class Game
 
     public static void Main()
     {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Register();
         Host.Load(0);
         for (var line = ""; !Host.quit && (line = Console.ReadLine()) != null;) {
@@ -107,24 +109,21 @@ public static class Game
             }
             catch (Exception e) {
                 Console.WriteLine($"bad line '{line}': {(e.InnerException ?? e).Message}");
-                Console.WriteLine("commands: wait S | move H V | look X Y | press F|E|Space | click | call OBJECT METHOD [N]");
             }
         }
     }
-
-    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     static void Do(string[] w)
     {
         switch (w.FirstOrDefault()) {
             case "wait":
-                Host.Wait(Number(w[1]));
+                Host.Wait(float.Parse(w[1]));
                 return;
             case "move":
-                (Host.axes["Horizontal"], Host.axes["Vertical"]) = (Number(w[1]), Number(w[2]));
+                (Host.axes["Horizontal"], Host.axes["Vertical"]) = (float.Parse(w[1]), float.Parse(w[2]));
                 break;
             case "look":
-                (Host.axes["Mouse X"], Host.axes["Mouse Y"]) = (Number(w[1]), Number(w[2]));
+                (Host.axes["Mouse X"], Host.axes["Mouse Y"]) = (float.Parse(w[1]), float.Parse(w[2]));
                 Host.Frame();
                 (Host.axes["Mouse X"], Host.axes["Mouse Y"]) = (0f, 0f);
                 return;
@@ -139,7 +138,7 @@ public static class Game
                 target.SendMessage(w[2], w.Length > 3 ? int.Parse(w[3]) : null);
                 break;
             default:
-                throw new FormatException("unknown command");
+                throw new FormatException("no such command; see the README");
         }
         Host.Frame();
     }
@@ -151,21 +150,17 @@ public static class Game
         if (player == null) {
             return s;
         }
-        var angles = player.transform.GetChild(0).localEulerAngles;
         var foes = GameObject.Find("EnemyManager").transform.Cast<Transform>().Where(e => e.GetComponent<RED_BOI>().path.enabled).ToList();
         var clock = GameObject.Find("TimeManager");
-        return s + FormattableString.Invariant($" | {clock.GetComponent<TMP_Text>().text} | player {player.transform.position} facing {player.transform.localEulerAngles.y:0} pitch {(angles.x + 180f) % 360f - 180f:0}")
+        return s + $" | {clock.GetComponent<TMP_Text>().text} | player {player.transform.position} facing {player.transform.localEulerAngles.y:0}"
             + $" | prompt {(GameObject.Find("f interact").transform.GetChild(0).gameObject.activeSelf ? "on" : "off")} | holding {player.GetComponent<PlayerRaycasts>().holding?.name ?? "nothing"}"
             + $" | door {(GameObject.Find("Door").transform.GetChild(0).gameObject.activeSelf ? "closed" : "open")} | enemies {foes.Count}"
-            + (foes.Count == 0 ? "" : FormattableString.Invariant($", nearest {foes.Min(e => Vector3.Distance(e.position, player.transform.position)):0.0}"))
+            + (foes.Count == 0 ? "" : $", nearest {foes.Min(e => Vector3.Distance(e.position, player.transform.position)):0.0}")
             + (player.GetComponent<Animator>().GetFloat("isDie") == 1f ? " | dead" : clock.GetComponent<Animator>().GetFloat("isWin") == 1f ? " | won" : "");
     }
 }
 
-/// <summary>
-/// Stands in for the hit event of an enemy's kick clip: while its Animator is enabled and isKick has
-/// stayed 1 for half a second with the Player within 2 units, it calls KillPlayer.
-/// </summary>
+// The hit of an enemy's kick clip: isKick 1 for half a second with the Player within 2 units.
 public class KickClip : MonoBehaviour
 {
     public RED_BOI boi;

@@ -6,9 +6,7 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        /// <summary>
-        /// At the end of the frame the builder the host registered for that index builds the next scene.
-        /// </summary>
+        // At the end of the frame.
         public static void LoadScene(int sceneBuildIndex) => Host.pending = sceneBuildIndex;
     }
 }
@@ -28,9 +26,7 @@ namespace Pathfinding
         public Transform target;
         public float maxSpeed = 1f;
 
-        /// <summary>
-        /// While enabled with a target, walks on the ground toward it at maxSpeed, facing it.
-        /// </summary>
+        // While enabled with a target, walks on the ground toward it at maxSpeed, facing it.
         void Update()
         {
             var d = target == null ? Vector3.zero : target.position - transform.position;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (not the engine): objects, components, transforms, math, input and
-// physics, with only the members that src/, the example and the tests call. Host.cs runs it.
+// Stand-in for the Unity engine (not the engine): objects, components, transforms, math, input, physics
+// and, in Host, the player loop, with only the members that src/, the example and the tests call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,10 +10,8 @@ namespace UnityEngine;
 
 public class Object
 {
-    /// <summary>
-    /// Copies a GameObject with its children and components; a copied field that points at a part of
-    /// the original points at the copy's part.
-    /// </summary>
+    // Copies a GameObject with its children and components; a copied field that points at a part of
+    // the original points at the copy's part.
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
     {
         var map = new Dictionary<object, object>();
@@ -22,22 +20,20 @@ public class Object
         copy.transform.position = position;
         copy.transform.rotation = rotation;
         foreach (var c in map.Values.OfType<Component>()) {
-            for (var t = c.GetType(); t != typeof(Component); t = t.BaseType) {
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    var v = f.GetValue(c);
-                    if (v is Object[] parts) {
-                        parts = (Object[])parts.Clone();
-                        for (var i = 0; i < parts.Length; i++) {
-                            parts[i] = parts[i] != null && map.TryGetValue(parts[i], out var p) ? (Object)p : parts[i];
-                        }
-                        f.SetValue(c, parts);
+            foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                var v = f.GetValue(c);
+                if (v is Object[] parts) {
+                    parts = (Object[])parts.Clone();
+                    for (var i = 0; i < parts.Length; i++) {
+                        parts[i] = parts[i] != null && map.TryGetValue(parts[i], out var p) ? (Object)p : parts[i];
                     }
-                    else if (v is Dictionary<string, float> d) {
-                        f.SetValue(c, new Dictionary<string, float>(d));
-                    }
-                    else if (v != null && map.TryGetValue(v, out var part)) {
-                        f.SetValue(c, part);
-                    }
+                    f.SetValue(c, parts);
+                }
+                else if (v is Dictionary<string, float> d) {
+                    f.SetValue(c, new Dictionary<string, float>(d));
+                }
+                else if (v != null && map.TryGetValue(v, out var part)) {
+                    f.SetValue(c, part);
                 }
             }
         }
@@ -65,9 +61,7 @@ public class Object
         return c;
     }
 
-    /// <summary>
-    /// The object and its children leave the scene at the end of the frame.
-    /// </summary>
+    // The object and its children leave the scene at the end of the frame.
     public static void Destroy(Object obj) => Host.destroys.Add((GameObject)obj);
 }
 
@@ -124,9 +118,7 @@ public class Behaviour : Component
 
 public class MonoBehaviour : Behaviour
 {
-    /// <summary>
-    /// Runs the routine to its first yield at once; the frames resume it.
-    /// </summary>
+    // Runs the routine to its first yield at once; the frames resume it.
     public void StartCoroutine(IEnumerator routine) => Host.Resume(new Host.Routine { owner = this, body = routine });
 
     public void StopAllCoroutines()
@@ -162,9 +154,7 @@ public class Transform : Component, IEnumerable
     public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
     public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation *= Quaternion.Euler(xAngle, yAngle, zAngle);
 
-    /// <summary>
-    /// Keeps the world pose.
-    /// </summary>
+    // Keeps the world pose.
     public void SetParent(Transform value)
     {
         var (p, r) = (position, rotation);
@@ -177,9 +167,7 @@ public class Transform : Component, IEnumerable
 
 public class Camera : Behaviour { }
 
-/// <summary>
-/// Every collider of the stand-in is a sphere around its object's position.
-/// </summary>
+// Every collider of the stand-in is a sphere around its object's position.
 public class Collider : Behaviour
 {
     public float radius = .5f;
@@ -195,23 +183,15 @@ public class Rigidbody : Component
     public void AddForce(Vector3 force, ForceMode mode) => velocity += force * (1f / mass);
 }
 
-public class Collision
-{
-    public Transform transform;
-}
+public class Collision { public Transform transform; }
 
-public struct RaycastHit
-{
-    public Transform transform;
-}
+public struct RaycastHit { public Transform transform; }
 
 public static class Physics
 {
     static HashSet<(Collider, Collider)> touching = new();
 
-    /// <summary>
-    /// The nearest enabled collider crossed within maxDistance, not one the ray starts inside.
-    /// </summary>
+    // The nearest enabled collider crossed within maxDistance, not one the ray starts inside.
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
     {
         hitInfo = default;
@@ -231,10 +211,8 @@ public static class Physics
 
     static List<Collider> Colliders() => Host.Active<Collider>().Where(c => c.enabled).ToList();
 
-    /// <summary>
-    /// Moves non-kinematic bodies under gravity and stops them on the ground y = 0, then sends
-    /// OnCollisionEnter to both sides of each pair of colliders that starts to overlap.
-    /// </summary>
+    // Moves non-kinematic bodies under gravity and stops them on the ground y = 0, then sends
+    // OnCollisionEnter to both sides of each pair of colliders that starts to overlap.
     internal static void Step(float dt)
     {
         foreach (var rb in Host.Active<Rigidbody>().Where(r => !r.isKinematic).ToList()) {
@@ -314,9 +292,7 @@ public class WaitForSeconds
     public WaitForSeconds(float seconds) => this.seconds = seconds;
 }
 
-/// <summary>
-/// Counts real time, so it ends while timeScale is 0.
-/// </summary>
+// Counts real time, so it ends while timeScale is 0.
 public class WaitForSecondsRealtime : WaitForSeconds
 {
     public WaitForSecondsRealtime(float time) : base(time) { }
@@ -345,44 +321,28 @@ public struct Vector3
     public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-    public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public override string ToString() => FormattableString.Invariant($"({x:0.0}, {y:0.0}, {z:0.0})");
+    public override string ToString() => $"({x:0.0}, {y:0.0}, {z:0.0})";
 }
 
-/// <summary>
-/// Euler angles in degrees, turned about z, then x, then y, as the engine does.
-/// </summary>
+// Euler angles in degrees, turned about z, then x, then y, as the engine does.
 public struct Quaternion
 {
     public float x, y, z, w;
-    public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
-    public static Quaternion identity => new(0f, 0f, 0f, 1f);
-    public static Quaternion Euler(float x, float y, float z) => Turn(0, 1, 0, y) * Turn(1, 0, 0, x) * Turn(0, 0, 1, z);
-    public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
+    Quaternion(System.Numerics.Quaternion q) => (x, y, z, w) = (q.X, q.Y, q.Z, q.W);
+    System.Numerics.Quaternion q => new(x, y, z, w);
+    public static Quaternion identity => new(System.Numerics.Quaternion.Identity);
+    public static Quaternion Euler(float x, float y, float z) => new(System.Numerics.Quaternion.CreateFromYawPitchRoll(y * Mathf.Deg2Rad, x * Mathf.Deg2Rad, z * Mathf.Deg2Rad));
+    public static Quaternion Inverse(Quaternion r) => new(System.Numerics.Quaternion.Inverse(r.q));
+    public static Quaternion operator *(Quaternion a, Quaternion b) => new(a.q * b.q);
 
-    static Quaternion Turn(int ax, int ay, int az, float degrees)
+    public static Vector3 operator *(Quaternion r, Vector3 v)
     {
-        var s = MathF.Sin(degrees * Mathf.Deg2Rad / 2f);
-        return new(ax * s, ay * s, az * s, MathF.Cos(degrees * Mathf.Deg2Rad / 2f));
+        var t = System.Numerics.Vector3.Transform(new(v.x, v.y, v.z), r.q);
+        return new(t.X, t.Y, t.Z);
     }
 
-    public static Quaternion operator *(Quaternion a, Quaternion b) => new(
-        a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
-        a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
-        a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
-        a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
-
-    public static Vector3 operator *(Quaternion q, Vector3 v)
-    {
-        var u = new Vector3(q.x, q.y, q.z);
-        var t = Vector3.Cross(u, v) * 2f;
-        return v + t * q.w + Vector3.Cross(u, t);
-    }
-
-    /// <summary>
-    /// Each angle in 0 to 360.
-    /// </summary>
+    // Each angle in 0 to 360.
     public Vector3 eulerAngles => new(
         Degrees(MathF.Asin(Math.Clamp(2f * (w * x - y * z), -1f, 1f))),
         Degrees(MathF.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y))),
@@ -406,4 +366,135 @@ public class SpaceAttribute : Attribute { }
 public class HeaderAttribute : Attribute
 {
     public HeaderAttribute(string header) { }
+}
+
+// The host's side: it registers the build list, loads scenes, sets input and steps frames of 0.02 s real
+// time; each frame calls the scripts' messages by name.
+public static class Host
+{
+    // One builder of the scene's objects for each build index.
+    public static readonly List<Action> buildList = new();
+    // The engine's layer names; a project sets its own from 6 on.
+    public static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+    public static readonly Dictionary<string, float> axes = new();
+    public static int loadedScene;
+    public static bool quit;
+
+    internal static List<GameObject> scene = new();
+    internal static readonly List<GameObject> destroys = new();
+    internal static readonly List<Routine> routines = new();
+    internal static readonly HashSet<object> downs = new();
+    internal static int? pending;
+    static readonly HashSet<MonoBehaviour> started = new();
+    static double time, realtime;
+    static int frame;
+
+    internal class Routine
+    {
+        public MonoBehaviour owner;
+        public IEnumerator body;
+        public Func<bool> ready;
+        public bool stopped;
+    }
+
+    // The objects of the loaded scene go, and the builder of that index makes the next.
+    public static void Load(int buildIndex)
+    {
+        (scene, pending, loadedScene) = (new(), null, buildIndex);
+        routines.Clear();
+        buildList[buildIndex]();
+    }
+
+    public static void Press(KeyCode key) => downs.Add(key);
+
+    public static void Click() => downs.Add(0);
+
+    public static void Wait(float seconds)
+    {
+        for (var n = (int)Math.Round(seconds / .02f); n > 0 && !quit; n--) {
+            Frame();
+        }
+    }
+
+    public static void Frame()
+    {
+        frame++;
+        realtime += .02;
+        time += .02 * Time.timeScale;
+        var objects = scene.ToList();
+        foreach (var b in Scripts(objects).Where(started.Add)) {
+            Call(b, "Start", null);
+        }
+        if (Time.timeScale > 0f) {
+            Each(objects, "FixedUpdate");
+            Physics.Step(Time.deltaTime);
+        }
+        Each(objects, "Update");
+        foreach (var r in routines.ToList().Where(r => !r.stopped && r.ready())) {
+            Resume(r);
+        }
+        foreach (var o in destroys) {
+            o.transform.SetParent(null);
+            Remove(o);
+        }
+        destroys.Clear();
+        if (pending is int next) {
+            Load(next);
+        }
+        downs.Clear();
+    }
+
+    static void Remove(GameObject o)
+    {
+        scene.Remove(o);
+        foreach (var b in o.components.OfType<MonoBehaviour>()) {
+            b.StopAllCoroutines();
+        }
+        foreach (Transform child in o.transform) {
+            Remove(child.gameObject);
+        }
+    }
+
+    internal static IEnumerable<T> Active<T>() => scene.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>());
+
+    static List<MonoBehaviour> Scripts(List<GameObject> objects) =>
+        objects.SelectMany(o => o.components.OfType<MonoBehaviour>()).Where(b => b.enabled && b.gameObject.activeInHierarchy).ToList();
+
+    static void Each(List<GameObject> objects, string message)
+    {
+        foreach (var b in Scripts(objects).Where(started.Contains)) {
+            if (b.enabled) {
+                Call(b, message, null);
+            }
+        }
+    }
+
+    // Calls the message, private ones too, on the enabled scripts of an active object.
+    internal static bool Send(GameObject o, string message, object value) =>
+        Scripts(new() { o }).Aggregate(false, (found, b) => Call(b, message, value) | found);
+
+    static bool Call(MonoBehaviour b, string message, object value)
+    {
+        var m = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        m?.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { value });
+        return m != null;
+    }
+
+    // Runs a routine to its next yield: null waits a frame, WaitForSeconds game time and
+    // WaitForSecondsRealtime real time.
+    internal static void Resume(Routine r)
+    {
+        if (!r.body.MoveNext() || r.stopped) {
+            routines.Remove(r);
+            return;
+        }
+        var f = frame;
+        var wait = r.body.Current as WaitForSeconds;
+        var real = wait is WaitForSecondsRealtime;
+        var until = (real ? realtime : time) + (wait?.seconds ?? 0f) - 1e-5;
+        r.ready = wait == null ? () => frame > f : () => (real ? realtime : time) >= until;
+        if (!routines.Contains(r)) {
+            routines.Add(r);
+        }
+    }
 }
