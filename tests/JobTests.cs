@@ -59,16 +59,6 @@ public class JobTests
         return boi;
     }
 
-    // Punches an enemy, waits for the body to fall and looks down at its hips.
-    static RED_BOI Body()
-    {
-        var boi = Enemy(3f);
-        Click();
-        Host.Wait(1f);
-        Look(0f, -15f);
-        return boi;
-    }
-
     static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < .05f, actual.ToString());
 
     [Fact]
@@ -229,7 +219,10 @@ public class JobTests
     {
         Duck();
         Look(-45f, 0f);
-        var boi = Body();
+        var boi = Enemy(3f);
+        Click();
+        Host.Wait(1f);
+        Look(0f, -15f); // down at the fallen body's hips
         var model = boi.transform.GetChild(0).gameObject;
         Press(KeyCode.F);
         Assert.Equal("Ducky", Rays.holding.name);
