@@ -164,11 +164,17 @@ public static class Game
 public class KickClip : MonoBehaviour
 {
     public RED_BOI boi;
+    Transform player;
     float kicking;
+
+    void Start()
+    {
+        player = GameObject.Find("Player").transform;
+    }
 
     void Update()
     {
-        var near = Vector3.Distance(transform.position, GameObject.Find("Player").transform.position) <= 2f;
+        var near = Vector3.Distance(transform.position, player.position) <= 2f;
         kicking = boi.anim.enabled && boi.anim.GetFloat("isKick") == 1f && near ? kicking + Time.deltaTime : 0f;
         if (kicking >= .5f - 1e-4f) {
             kicking = 0f;
