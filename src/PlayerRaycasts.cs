@@ -141,8 +141,7 @@ public class PlayerRaycasts : MonoBehaviour
         holding.GetComponent<Collider>().enabled = true;
         holding.layer = LayerDefault;
 
-        PickupObject pickobj = holding.GetComponent<PickupObject>();
-        pickobj.Thrown();
+        holding.GetComponent<PickupObject>().Thrown();
 
         holding.GetComponent<Rigidbody>().AddForce(cam.transform.forward*20,ForceMode.Impulse);
         if (holding.transform.name == "mixamorig:Hips") {
