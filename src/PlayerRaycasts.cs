@@ -102,8 +102,7 @@ public class PlayerRaycasts : MonoBehaviour
         else {
             GameObject.Find("f interact").transform.GetChild(0).gameObject.SetActive(false);
         }
-        // Mirrors the punch animation so enemy punches align with the player punch in
-        // PlayerMovement.
+        // Mirrors the arms' punch state, set by PlayerMovement, for the next frame's punch check.
         if (anim.GetFloat("isPunch") == 1f) {
             wasPunch = true;
         }
